@@ -24,6 +24,7 @@ using AddressableStrings.Utils;
 using AddressableStrings.SensorCore;
 
 using ElectronicAssyApps.AddrDropSetup.Models;
+using ElectronicAssyApps.NodeAddressModifier.Properties;
 
 using Newtonsoft.Json;
 
@@ -489,7 +490,7 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
 
         async Task<MEMS_CalValues> CreateCalModel()
         {
-            var requestStr = $"http://cal.example/apiv1/mems/?sn={NewSerialNum}";
+            var requestStr = $"{Settings.Default.CAL_SERVER_URL}?sn={NewSerialNum}";
             _httpClient.DefaultRequestHeaders.Accept.Clear();
             _httpClient.DefaultRequestHeaders.Accept.Add(
                 new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));

@@ -96,5 +96,14 @@ namespace ElectronicAssyApps.NodeAddressModifier.Properties {
                 return ((string)(this["VALID_3810B_MNS"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://cal.example/apiv1/mems/")]
+        public string CAL_SERVER_URL {
+            get {
+                return ((string)(this["CAL_SERVER_URL"]));
+            }
+        }
     }
 }
