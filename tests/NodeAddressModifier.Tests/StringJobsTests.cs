@@ -169,6 +169,14 @@ namespace NodeAddressModifier.Tests
                 Reading temp = Read(vm, 6);
                 Assert.Equal(22.75, temp.Temperature);
                 Assert.Same(temp, vm.LastRead);
+
+                // A sensor that does not answer gives no reading, not an empty one
+                foreach (byte kind in new byte[] { 4, 5, 6 })
+                {
+                    vm.ReadMetaData(kind);
+                    Assert.Null(vm.GetSensorReading(new Address(7, 0)));
+                    Assert.Null(vm.LastRead);
+                }
             }
         }
 
@@ -195,6 +203,13 @@ namespace NodeAddressModifier.Tests
                 vm.InvertIdx = 8;
                 Assert.False(vm.WriteOrientation(2));
                 Assert.Equal("Please Select Invert Value!", vm.ErrorMessage);
+                // After a reset neither is selected
+                vm.InvertIdx = -1;
+                Assert.False(vm.WriteOrientation(2));
+                Assert.Equal("Please Select Invert Value!", vm.ErrorMessage);
+                vm.TransposeIdx = -1;
+                Assert.False(vm.WriteOrientation(2));
+                Assert.Equal("Please Select Transpose Value!", vm.ErrorMessage);
             }
         }
 

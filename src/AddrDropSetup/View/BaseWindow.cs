@@ -419,6 +419,11 @@ namespace ElectronicAssyApps.AddrDropSetup.View
                     {
                         _stringVM.ViewSensorList.Remove("ALL");
                     }
+                    // Nothing found: nothing to select
+                    if (_stringVM.ViewSensorList == null || _stringVM.ViewSensorList.Count == 0)
+                    {
+                        return;
+                    }
 
                     // The saved ADDR_SELECTED is restored if it is still in the list; otherwise
                     // the first entry is chosen.

@@ -625,10 +625,10 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
 
             try
             {
-                returnedData = new TempReading((int)drop);
+                TempReading temp = new TempReading((int)drop);
 
-                ReadingDataResponse response = new ReadingDataResponse(returnedData);
-                _transport.SendAndReceive(new CommonDataQuery(drop, sensorAddr, returnedData.RegisterCount),
+                ReadingDataResponse response = new ReadingDataResponse(temp);
+                _transport.SendAndReceive(new CommonDataQuery(drop, sensorAddr, temp.RegisterCount),
                                           response,
                                           2,
                                           300);
@@ -653,10 +653,10 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
 
             try
             {
-                returnedData = new ThermReading((int)drop, new SensorParameters());
+                ThermReading therm = new ThermReading((int)drop, new SensorParameters());
 
-                ReadingDataResponse response = new ReadingDataResponse(returnedData);
-                _transport.SendAndReceive(new CommonDataQuery(drop, sensorAddr, returnedData.RegisterCount),
+                ReadingDataResponse response = new ReadingDataResponse(therm);
+                _transport.SendAndReceive(new CommonDataQuery(drop, sensorAddr, therm.RegisterCount),
                                           response,
                                           2,
                                           300);
@@ -679,9 +679,9 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
             VibWireReading returnedData = null;
             try
             {
-                returnedData = new VibWireReading((int)drop);
+                VibWireReading vw = new VibWireReading((int)drop);
 
-                ReadingDataResponse response = new ReadingDataResponse(returnedData);
+                ReadingDataResponse response = new ReadingDataResponse(vw);
                 _transport.SendAndReceive(new CommonDataQuery(drop,
                                                               256,
                                                               4),
@@ -1057,6 +1057,7 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
             catch (Exception x)
             {
                 _logger.Debug($"GenericStringVM: In 'SaveData', FileStream exception - {x.Message}");
+                Status = "Unable to save data!";
                 return;
             }
 
@@ -1069,6 +1070,8 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
             catch (Exception x)
             {
                 _logger.Debug($"GenericStringVM: In 'SaveData', StreamWriter exception - {x.Message}");
+                file_stream.Close();
+                Status = "Unable to save data!";
                 return;
             }
 
@@ -1257,7 +1260,7 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
         /// <param name="address">Address of sensor.</param>
         public bool WriteOrientation(byte address)
         {
-            ushort valToWrite = _transposeNums[_transposeIdx];
+            ushort valToWrite = _transposeIdx < 0 ? (ushort)0xFFFF : _transposeNums[_transposeIdx];
 
             Status = "Writing Transpose value...";
             if (valToWrite.Equals(0xFFFF))
@@ -1267,7 +1270,7 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
             }
 
             Status = "Writing Invert value...";
-            valToWrite |= _invertNums[_invertIdx];
+            valToWrite |= _invertIdx < 0 ? (ushort)0xFFFF : _invertNums[_invertIdx];
             if (valToWrite.Equals(0xFFFF))
             {
                 _errorMsg = "Please Select Invert Value!";
