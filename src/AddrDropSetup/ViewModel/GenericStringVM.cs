@@ -246,7 +246,7 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
             }
             set
             {
-                OnPropertyChanged("IsHardware5_0");
+                OnPropertyChanged(nameof(IsHardware5_0));
             }
         }
         /// <summary>
@@ -330,7 +330,7 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
         /// <summary>
         /// The last reading that the read command was performed on.
         /// </summary>
-        public TransportReadWrite.Models.Reading LastRead
+        public Reading LastRead
         {
             get
             {
@@ -571,8 +571,7 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
             MemsReading returnedData = null;
             try
             {
-                Boolean hw5_0 = IsHardware5_0;
-                MemsReading mems = new MemsReading((int)drop, hw5_0);
+                MemsReading mems = new MemsReading(drop, IsHardware5_0);
 
                 ReadingDataResponse response = new ReadingDataResponse(mems);
                 _transport.SendAndReceive(new CommonDataQuery(drop, 256, mems.RegisterCount),
@@ -625,7 +624,7 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
 
             try
             {
-                TempReading temp = new TempReading((int)drop);
+                TempReading temp = new TempReading(drop);
 
                 ReadingDataResponse response = new ReadingDataResponse(temp);
                 _transport.SendAndReceive(new CommonDataQuery(drop, sensorAddr, temp.RegisterCount),
@@ -653,7 +652,7 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
 
             try
             {
-                ThermReading therm = new ThermReading((int)drop, new SensorParameters());
+                ThermReading therm = new ThermReading(drop, new SensorParameters());
 
                 ReadingDataResponse response = new ReadingDataResponse(therm);
                 _transport.SendAndReceive(new CommonDataQuery(drop, sensorAddr, therm.RegisterCount),
@@ -679,12 +678,12 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
             VibWireReading returnedData = null;
             try
             {
-                VibWireReading vw = new VibWireReading((int)drop);
+                VibWireReading vw = new VibWireReading(drop);
 
                 ReadingDataResponse response = new ReadingDataResponse(vw);
                 _transport.SendAndReceive(new CommonDataQuery(drop,
                                                               256,
-                                                              4),
+                                                              vw.RegisterCount),
                                           response,
                                           3,
                                           300);
@@ -740,7 +739,6 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
         {
             CommonDataResponse response = new CommonDataResponse();
             ModbusRtuWriteBlockQuery query = new ModbusRtuWriteBlockQuery(sensorAddr, regAddr, blockData);
-            query.AsBytes();
 
             try
             {
@@ -846,7 +844,6 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
             var blockData = dataField.AsBytes();
 
             ModbusRtuWriteBlockQuery writeQuery = new ModbusRtuWriteBlockQuery(address, regAddr, blockData);
-            blockData = writeQuery.AsBytes();
 
             try
             {
@@ -895,7 +892,7 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
         {
             ModbusRtuWriteSingleQuery query = new ModbusRtuWriteSingleQuery((byte)address, trigAddr, (short)value);
             var dbgStr = DebugHelper.ByteArrayToHexString("Command: ", query.AsBytes());
-            CommonDataResponse response = new CommonDataResponse((int)address);
+            CommonDataResponse response = new CommonDataResponse(address);
             try
             {
                 _transport.SendAndReceive(query, response, 3, 300);
@@ -907,7 +904,7 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
                 return;
             }
             // Give the sensor some time to gather the reading
-            System.Threading.Thread.Sleep(sleepTime);
+            Thread.Sleep(sleepTime);
         }
 
         /// <summary>
@@ -979,7 +976,7 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
             ReadHoldingRegistersQuery query = new ReadHoldingRegistersQuery(address,
                                                                             525,
                                                                             12);
-            ModbusGenericReadBlockResponse response = new ModbusGenericReadBlockResponse((ushort)12);
+            ModbusGenericReadBlockResponse response = new ModbusGenericReadBlockResponse(12);
 
             try
             {
@@ -1036,8 +1033,8 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
         public override void SaveData(string path, bool overwrite)
         {
             bool add = true;
-            var file_stream = (FileStream)null;
-            var stream_writ = (StreamWriter)null;
+            FileStream file_stream = null;
+            StreamWriter stream_writ = null;
 
             Status = "Saving data...";
             try
@@ -1148,7 +1145,7 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
             }
 
             // We need to wait a bit without querying the sensor.
-            System.Threading.Thread.Sleep(10);
+            Thread.Sleep(10);
 
             // Attempt to write the address
             if (!WriteNewAddress(addr.Sensor, sensorAddr, newAddr))
@@ -1202,7 +1199,7 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
 
             // Parse the transpose value
             transposeVal = (ushort)(result[3] * 256);
-            invertVal = (ushort)result[4];
+            invertVal = result[4];
 
             foreach (var n in _invertNums)
             {
@@ -1240,7 +1237,7 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
                 return false;
             }
             // necesarry wait before more reads
-            System.Threading.Thread.Sleep(10);
+            Thread.Sleep(10);
 
             // Pipe all values to an array
             List<byte> byteList = new List<byte>();
@@ -1284,7 +1281,7 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
             }
 
             // Necesarry wait before more writes
-            System.Threading.Thread.Sleep(10);
+            Thread.Sleep(10);
 
             // Write the transpose/invert value as a 16 bit value
             return WriteUInt16(address, 537, valToWrite);
@@ -1315,7 +1312,7 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
                 return false;
             }
             // Wait after writing the password.
-            System.Threading.Thread.Sleep(10);
+            Thread.Sleep(10);
 
             return WriteUInt32(address, GetSerialNumAddress(address), sn);
         }
@@ -1350,7 +1347,7 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
                 }
 
                 // Wait after writing the password.
-                System.Threading.Thread.Sleep(10);
+                Thread.Sleep(10);
 
                 // Get an array from the string
                 byte[] strBytes = new byte[16];
