@@ -717,7 +717,7 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
             Reading.FreqUnits = false;
         }
 
-        void LoadInvertAndTranposeStrings()
+        void LoadInvertAndTransposeStrings()
         {
             int i = 0,
                 invertNum = IsHardware5_0 ? 5 : 9;
@@ -1192,7 +1192,7 @@ namespace ElectronicAssyApps.AddrDropSetup.ViewModel
                    invertVal = 0x0000,
                    transposeVal = 0x0000;
 
-            LoadInvertAndTranposeStrings();
+            LoadInvertAndTransposeStrings();
             _transport.SendAndReceive(query, response, 2, 500);
 
             byte[] result = response.AsBytes();
