@@ -75,8 +75,8 @@ namespace ElectronicAssyApps.AddrDropSetup.View
                     }
                     break;
                 case "UInt32":
-                    UInt32 testParse2 = 0;
-                    if (!UInt32.TryParse(valueStr, out testParse2))
+                    UInt32 uint32Test = 0;
+                    if (!UInt32.TryParse(valueStr, out uint32Test))
                     {
                         return new ValidationResult(false, "Input should be type of UInt32");
                     }
@@ -84,22 +84,22 @@ namespace ElectronicAssyApps.AddrDropSetup.View
                 // Default Double parsing uses the current culture and accepts exponents, so "1e3"
                 // passes.
                 case "Double":
-                    double testParse3 = 0;
-                    if (!Double.TryParse(valueStr, out testParse3))
+                    double doubleTest = 0;
+                    if (!Double.TryParse(valueStr, out doubleTest))
                     {
                         return new ValidationResult(false, "Input should be type of Double");
                     }
                     break;
                 case "Int64":
-                    Int64 testParse4 = 0;
-                    if (!Int64.TryParse(valueStr, out testParse4))
+                    Int64 int64Test = 0;
+                    if (!Int64.TryParse(valueStr, out int64Test))
                     {
                         return new ValidationResult(false, "Input should be type of Int64");
                     }
                     break;
                 case "Byte":
-                    Byte testParse5 = 0;
-                    if (!Byte.TryParse(valueStr, out testParse5))
+                    Byte byteTest = 0;
+                    if (!Byte.TryParse(valueStr, out byteTest))
                     {
                         return new ValidationResult(false, "Input should be type of Byte");
                     }
@@ -236,33 +236,33 @@ namespace ElectronicAssyApps.AddrDropSetup.View
         /// </summary>
         protected Dictionary<string, string> BuildModelHash()
         {
-            Dictionary<string, string> modelHash8020 = new Dictionary<string, string>();
+            Dictionary<string, string> modelHash = new Dictionary<string, string>();
 
             string[] validSplit = Settings.Default.VALID_6150E_MNS.Split(',');
             foreach (string valid in validSplit)
             {
-                modelHash8020[valid] = "6150E";
+                modelHash[valid] = "6150E";
             }
 
             validSplit = Settings.Default.VALID_8020_30_MNS.Split(',');
             foreach (string valid in validSplit)
             {
-                modelHash8020[valid] = "8020-30";
+                modelHash[valid] = "8020-30";
             }
 
             validSplit = Settings.Default.VALID_3810A_MNS.Split(',');
             foreach (string valid in validSplit)
             {
-                modelHash8020[valid] = "3810A";
+                modelHash[valid] = "3810A";
             }
 
             validSplit = Settings.Default.VALID_3810B_MNS.Split(',');
             foreach (string valid in validSplit)
             {
-                modelHash8020[valid] = "3810B";
+                modelHash[valid] = "3810B";
             }
 
-            return modelHash8020;
+            return modelHash;
         }
 
         /// <summary>
@@ -271,8 +271,7 @@ namespace ElectronicAssyApps.AddrDropSetup.View
         /// </summary>
         protected object RetrieveSetting(string settingName)
         {
-            object val = Settings.Default[settingName];
-            return val;
+            return Settings.Default[settingName];
         }
 
         /// <summary>
